@@ -241,6 +241,7 @@ namespace TALTANOR.iAT.Client
                 atPack.ATOpType = ATOpTypeEnum.Erro;
                 atPack.ATMsg = null;
                 atPack.Message = "激活超级保镖服务失败！";
+                remotingServer.Postman(atPack);
             }
 
             return result;
@@ -465,7 +466,8 @@ namespace TALTANOR.iAT.Client
 
         public HWStateInfo ReadSMBIOS()
         {
-            return null;
+            String[] iscAndId = ATPClientAPI.GetClientSNAndId();
+            return new HWStateInfo { SN = iscAndId[0], ClientID = iscAndId[1], ExpTime = ATPClientAPI.GetExpTime() };
         }
 
         public Boolean VerifySerial(String _serial)
