@@ -21,7 +21,7 @@ namespace TALTANOR.iAT.ToolsLib
             }
         }
 
-        // AT服务器地址，取自运行程序配置文件的appSettings（直接读文件：Mono创建Web服务代理后ConfigurationManager.AppSettings不再读它）
+        // AT服务器地址，取自运行程序配置文件的appSettings（直接读文件：Mono下创建Web服务代理后ConfigurationManager.AppSettings可能不再读它）
         public static String GetTestServerURL()
         {
             return ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["TestServerURL"].Value;
