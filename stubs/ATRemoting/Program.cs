@@ -3,6 +3,7 @@
 // given, for one client, and prints one line for each call. PERIOD: the seconds that an activation or a
 // renewal adds to the expiry (default one year).
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Text;
 using System.Xml;
@@ -24,6 +25,7 @@ namespace TALTANOR.iAT.ATRemoting
         static ATOpTypeEnum m_Op = ATOpTypeEnum.Erro;
         static SuspendOperateEnum m_Operate;
         static UserAuthorityArgs m_Authority;
+        static Dictionary<String, XmlSerializer> m_Serializers = new Dictionary<String, XmlSerializer>();
 
         static void Main(String[] args)
         {
@@ -53,7 +55,7 @@ namespace TALTANOR.iAT.ATRemoting
                     writer.WriteStartElement(call.LocalName + "Response", Ns);
                     if (null != result)
                     {
-                        new XmlSerializer(result.GetType(), new XmlRootAttribute(call.LocalName + "Result") { Namespace = Ns }).Serialize(writer, result);
+                        Serializer(result.GetType(), call.LocalName + "Result").Serialize(writer, result);
                     }
                 }
 
@@ -64,9 +66,22 @@ namespace TALTANOR.iAT.ATRemoting
             }
         }
 
+        // XmlSerializer made with an XmlRootAttribute is not cached by the framework: keep one per type and root
+        static XmlSerializer Serializer(Type type, String root)
+        {
+            String key = type.FullName + " " + root;
+            XmlSerializer serializer;
+            if (!m_Serializers.TryGetValue(key, out serializer))
+            {
+                serializer = new XmlSerializer(type, new XmlRootAttribute(root) { Namespace = Ns });
+                m_Serializers[key] = serializer;
+            }
+            return serializer;
+        }
+
         static T Read<T>(XmlElement arg)
         {
-            return (T)new XmlSerializer(typeof(T), new XmlRootAttribute(arg.LocalName) { Namespace = Ns }).Deserialize(new XmlNodeReader(arg));
+            return (T)Serializer(typeof(T), arg.LocalName).Deserialize(new XmlNodeReader(arg));
         }
 
         static AtPackage Pack(ATOpTypeEnum type, String msg)
