@@ -15,12 +15,11 @@ static int m_hasExp = 0;
 static int m_expTime = 0;
 static int m_dTimer = 0;
 
-static int CopyEnv(const char *name, char *buf, int *len)
+static void CopyEnv(const char *name, char *buf, int *len)
 {
     const char *value = getenv(name);
     snprintf(buf, 60, "%s", value ? value : "");
     *len = (int)strlen(buf);
-    return *len;
 }
 
 static int Request(const char *op, char *out_msg, int *out_len)
