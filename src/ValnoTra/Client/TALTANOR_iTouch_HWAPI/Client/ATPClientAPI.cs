@@ -64,13 +64,13 @@ namespace TALTANOR.iAT.Client
             try
             {
                 iResult = _GetClientId(snbuf, ref snLen, idbuf, ref idLen);
-                clientId = System.Text.Encoding.ASCII.GetString(snbuf, 0, snLen);
-                sn = System.Text.Encoding.ASCII.GetString(idbuf, 0, idLen);
+                sn = System.Text.Encoding.ASCII.GetString(snbuf, 0, snLen);
+                clientId = System.Text.Encoding.ASCII.GetString(idbuf, 0, idLen);
             }
             catch (Exception)
             { }
 
-            return new String[] { clientId, sn };
+            return new String[] { sn, clientId };
         }
 
         public static void ClientEnroll(Byte[] out_msg, ref Int32 out_msgLen)
