@@ -73,11 +73,11 @@ namespace TALTANOR.iAT.Client
             Int32 dt;
 
             {
-                String[] iscAndId;
+                String[] snAndId;
 
-                iscAndId = ATPClientAPI.GetClientSNAndId();
-                m_SN = iscAndId[0];
-                m_ClientID = iscAndId[1];
+                snAndId = ATPClientAPI.GetClientSNAndId();
+                m_SN = snAndId[0];
+                m_ClientID = snAndId[1];
             }
 
             hwState = ATPClientAPI.GetState();
@@ -466,8 +466,8 @@ namespace TALTANOR.iAT.Client
 
         public HWStateInfo ReadSMBIOS()
         {
-            String[] iscAndId = ATPClientAPI.GetClientSNAndId();
-            return new HWStateInfo { SN = iscAndId[0], ClientID = iscAndId[1], ExpTime = ATPClientAPI.GetExpTime() };
+            String[] snAndId = ATPClientAPI.GetClientSNAndId();
+            return new HWStateInfo { SN = snAndId[0], ClientID = snAndId[1], ExpTime = ATPClientAPI.GetExpTime() };
         }
 
         public Boolean VerifySerial(String _serial)
