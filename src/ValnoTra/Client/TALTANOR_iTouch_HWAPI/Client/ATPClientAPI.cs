@@ -33,7 +33,7 @@ namespace TALTANOR.iAT.Client
         private static extern Int32 _GetExpTime(ref Int32 exp_time);
 
         [DllImport("atpclient.dll", EntryPoint = "GetDTimer", CharSet = CharSet.Ansi)]
-        private static extern Int32 _GetDTimer(ref Int32 exp_time);
+        private static extern Int32 _GetDTimer(ref Int32 dTimer);
 
         [DllImport("atpclient.dll", EntryPoint = "ClientVerifySerial", CharSet = CharSet.Ansi)]
         private static extern Int32 _ClientVerifySerial(Byte[] serial, Int32 serialLen);
