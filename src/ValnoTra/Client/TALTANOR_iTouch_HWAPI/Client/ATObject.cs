@@ -38,7 +38,7 @@ namespace TALTANOR.iAT.Client
         private ATObject()
         {
             ATTimer = new System.Timers.Timer(1000);
-            ATTimer.Elapsed += new System.Timers.ElapsedEventHandler(myTimer_Elapsed);
+            ATTimer.Elapsed += new System.Timers.ElapsedEventHandler(ATTimer_Elapsed);
             ATTimer.Enabled = true;
 
             remotingServer = new ATRemotingAPI();
@@ -48,7 +48,7 @@ namespace TALTANOR.iAT.Client
             m_ATState = ReadATSvState();
         }
 
-        private void myTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        private void ATTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             if (ATSvStateEnum.Actived == m_ATState)
             {
