@@ -42,8 +42,7 @@ namespace TALTANOR.iAT.Client
             ATTimer.Enabled = true;
 
             remotingServer = new ATRemotingAPI();
-            String remotingServerAddr = Utility.GetTestServerURL();
-            remotingServer.Url = remotingServerAddr;
+            remotingServer.Url = Utility.GetTestServerURL();
             remotingServer.Timeout = 60000;
             m_ATState = ReadATSvState();
         }
@@ -390,8 +389,7 @@ namespace TALTANOR.iAT.Client
 
         public Boolean ChangeAU(UserAuthorityArgs arg)
         {
-            Boolean result = remotingServer.ChangeAU(arg);
-            return result;
+            return remotingServer.ChangeAU(arg);
         }
 
         public UserAuthorityArgs ReadAuthority(VerifyByPWQRArgs args)
