@@ -59,11 +59,10 @@ namespace TALTANOR.iAT.Client
             Int32 snLen = 0;
             String clientId = null;
             String sn = null;
-            Int32 iResult;
 
             try
             {
-                iResult = _GetClientId(snbuf, ref snLen, idbuf, ref idLen);
+                _GetClientId(snbuf, ref snLen, idbuf, ref idLen);
                 sn = System.Text.Encoding.ASCII.GetString(snbuf, 0, snLen);
                 clientId = System.Text.Encoding.ASCII.GetString(idbuf, 0, idLen);
             }
@@ -187,17 +186,16 @@ namespace TALTANOR.iAT.Client
                 return DateTime.MinValue;
             }
 
-            return Utility.FormUnixTime((Double)expTime);
+            return Utility.FormUnixTime(expTime);
         }
 
         public static Int32 GetDTimer()
         {
             Int32 dTimer = -2;
-            Int32 iResult = -1;
 
             try
             {
-                iResult = _GetDTimer(ref dTimer);
+                _GetDTimer(ref dTimer);
             }
             catch (Exception)
             {
