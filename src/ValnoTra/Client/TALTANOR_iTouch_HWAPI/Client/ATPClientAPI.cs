@@ -87,7 +87,7 @@ namespace TALTANOR.iAT.Client
 
                 if (-1 == out_msgLen)
                 {
-                    throw new Exception(String.Format("保级保镖管理器发生错误，错误码为：10000，如果再次发生，则请退出程序后重新启动！", iResult));
+                    throw new Exception("保级保镖管理器发生错误，错误码为：10000，如果再次发生，则请退出程序后重新启动！");
                 }
             }
             catch (Exception)
@@ -111,7 +111,7 @@ namespace TALTANOR.iAT.Client
 
                 if (-1 == out_msgLen)
                 {
-                    throw new Exception(String.Format("保级保镖管理器发生错误，错误码为：10100，如果再次发生，则请退出程序后重新启动！", iResult));
+                    throw new Exception("保级保镖管理器发生错误，错误码为：10100，如果再次发生，则请退出程序后重新启动！");
                 }
             }
             catch (Exception)
@@ -135,7 +135,7 @@ namespace TALTANOR.iAT.Client
 
                 if (-1 == out_msgLen)
                 {
-                    throw new Exception(String.Format("保级保镖管理器发生错误，错误码为：10200，如果再次发生，则请退出程序后重新启动！", iResult));
+                    throw new Exception("保级保镖管理器发生错误，错误码为：10200，如果再次发生，则请退出程序后重新启动！");
                 }
             }
             catch (Exception)
@@ -159,7 +159,7 @@ namespace TALTANOR.iAT.Client
 
                 if (-1 == out_msgLen)
                 {
-                    throw new Exception(String.Format("保级保镖管理器发生错误，错误码为：10300，如果再次发生，则请退出程序后重新启动！", iResult));
+                    throw new Exception("保级保镖管理器发生错误，错误码为：10300，如果再次发生，则请退出程序后重新启动！");
                 }
             }
             catch (Exception)
@@ -216,7 +216,7 @@ namespace TALTANOR.iAT.Client
                 iResult = _ClientVerifySerial(_serialBuf, _serialBuf.Length);
                 if (iResult == -1)
                 {
-                    throw new Exception(String.Format("保级保镖管理器发生错误，错误码为：10400，如果再次发生，则请退出程序后重新启动！", iResult));
+                    throw new Exception("保级保镖管理器发生错误，错误码为：10400，如果再次发生，则请退出程序后重新启动！");
                 }
                 
             }
